@@ -5,7 +5,6 @@ using Windows.UI.Xaml.Controls;
 using Windows.UI.Xaml.Navigation;
 using Windows.Globalization;
 using System;
-using System.Runtime.InteropServices.WindowsRuntime;
 using System.Diagnostics;
 
 namespace WebServer

@@ -2,8 +2,6 @@ using System;
 using System.Threading.Tasks;
 using Windows.Devices.Enumeration;
 using Windows.Devices.I2c;
-using Windows.Devices.Adc;
-using Windows.Devices.Gpio;
 
 namespace WebServer
 {
