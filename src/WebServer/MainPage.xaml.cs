@@ -105,13 +105,13 @@ namespace WebServer
                 var x = res[0].Replace(".", "");
                 var y = res[1].Replace(".", "");
 
-                if (!HasTwoDigitsAfterFirst(x) || !HasTwoDigitsAfterFirst(y)) return;
+                if (!HasTwoDigitsAfterFirst(x.TrimStart('-')) || !HasTwoDigitsAfterFirst(y.TrimStart('-'))) return;
 
                 byte pX, pY;
 
                 if (x.StartsWith("-"))
                 {
-                    x = x.Substring(1, 2);
+                    x = x.Substring(2, 2);
                     x = Convert.ToInt32(Convert.ToInt32(x) / 2).ToString();
                     x = "1" + x.PadLeft(2, '0');
                     pX = Convert.ToByte(x);
@@ -126,7 +126,7 @@ namespace WebServer
 
                 if (y.StartsWith("-"))
                 {
-                    y = y.Substring(1, 2);
+                    y = y.Substring(2, 2);
                     y = Convert.ToInt32(Convert.ToInt32(y) / 2).ToString();
                     pY = Convert.ToByte(y);
                 }

@@ -49,6 +49,7 @@ namespace Windows.Devices.I2c
     public class I2cDevice : IDisposable
     {
         static readonly Dictionary<string, byte> lastWritten = new Dictionary<string, byte>();
+        static readonly HashSet<string> open = new HashSet<string>();
 
         readonly string name;
 
@@ -62,9 +63,16 @@ namespace Windows.Devices.I2c
             return friendlyName;
         }
 
+        /// <summary>
+        /// Opens the device, or gives null while it is open already (exclusive sharing).
+        /// </summary>
         public static Task<I2cDevice> FromIdAsync(string deviceId, I2cConnectionSettings settings)
         {
-            return Task.FromResult(new I2cDevice(deviceId + " 0x" + settings.SlaveAddress.ToString("X2")));
+            var name = deviceId + " 0x" + settings.SlaveAddress.ToString("X2");
+            lock (open)
+            {
+                return Task.FromResult(open.Add(name) ? new I2cDevice(name) : null);
+            }
         }
 
         public void Write(byte[] buffer)
@@ -83,6 +91,10 @@ namespace Windows.Devices.I2c
 
         public void Dispose()
         {
+            lock (open)
+            {
+                open.Remove(name);
+            }
         }
     }
 }

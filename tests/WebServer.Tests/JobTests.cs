@@ -4,6 +4,7 @@ using System.Net;
 using System.Net.Http;
 using System.Net.Sockets;
 using System.Threading;
+using Windows.Devices.I2c;
 using Windows.UI.Xaml;
 using Windows.UI.Xaml.Controls;
 using WebServer;
@@ -77,8 +78,8 @@ namespace WebServer.Tests
         }
 
         [Theory]
-        [InlineData("x:0.12%20y:-0.34%20z:0.98", 156, 1)]
-        [InlineData("x:-0.50%20y:0.80%20z:0.98", 102, 90)]
+        [InlineData("x:0.12%20y:-0.34%20z:0.98", 156, 17)]
+        [InlineData("x:-0.50%20y:0.80%20z:0.98", 125, 90)]
         public void AccelometerReadingIsWrittenToI2c(string result, int x, int y)
         {
             Assert.Equal(new[] { "I2C1 0x40 <- " + x, "I2C1 0x40 <- " + y }, Send("Command=Accelometer&Result=" + result));
@@ -87,6 +88,7 @@ namespace WebServer.Tests
         [Theory]
         [InlineData("Command=Accelometer&Result=x:0.12")]
         [InlineData("Command=Accelometer&Result=x:5%20y:6")]
+        [InlineData("Command=Accelometer&Result=x:-0.5%20y:0.80")]
         [InlineData("Command=Accelometer")]
         [InlineData("Command=Other&Result=x:0.12%20y:-0.34%20z:0.98")]
         public void MalformedReadingOrOtherCommandWritesNothing(string query)
@@ -100,6 +102,15 @@ namespace WebServer.Tests
             output.GetStringBuilder().Clear();
             Assert.Equal(100, I2cHelper.WriteRead_OneByte(100).Result);
             Assert.Equal("I2C1 0x40 <- 100" + Environment.NewLine, output.ToString());
+        }
+
+        [Fact]
+        public void WriteReadOneByteFailsWhenTheDeviceCannotBeOpened()
+        {
+            using (I2cDevice.FromIdAsync("I2C1", new I2cConnectionSettings(0x40)).Result)
+            {
+                Assert.ThrowsAny<Exception>(() => I2cHelper.WriteRead_OneByte(100).GetAwaiter().GetResult());
+            }
         }
     }
 }

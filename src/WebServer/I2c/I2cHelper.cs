@@ -42,6 +42,7 @@ namespace WebServer
             }
             catch (Exception ex)
             {
+                throw;
             }
 
             return ReadBuffer[0];
