@@ -112,14 +112,14 @@ namespace WebServer
                 if (x.StartsWith("-"))
                 {
                     x = x.Substring(2, 2);
-                    x = Convert.ToInt32(Convert.ToInt32(x) / 2).ToString();
+                    x = (Convert.ToInt32(x) / 2).ToString();
                     x = "1" + x.PadLeft(2, '0');
                     pX = Convert.ToByte(x);
                 }
                 else
                 {
                     x = x.Substring(1, 2);
-                    x = Convert.ToInt32(50 + Convert.ToInt32(x) / 2).ToString();
+                    x = (50 + Convert.ToInt32(x) / 2).ToString();
                     x = "1" + x.PadLeft(2, '0');
                     pX = Convert.ToByte(x);
                 }
@@ -127,13 +127,13 @@ namespace WebServer
                 if (y.StartsWith("-"))
                 {
                     y = y.Substring(2, 2);
-                    y = Convert.ToInt32(Convert.ToInt32(y) / 2).ToString();
+                    y = (Convert.ToInt32(y) / 2).ToString();
                     pY = Convert.ToByte(y);
                 }
                 else
                 {
                     y = y.Substring(1, 2);
-                    y = Convert.ToInt32(50 + Convert.ToInt32(y) / 2).ToString();
+                    y = (50 + Convert.ToInt32(y) / 2).ToString();
                     pY = Convert.ToByte(y);
                 }
 
